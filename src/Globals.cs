@@ -1,0 +1,8 @@
+namespace FirmwareDownloadCOM
+{
+    public static class Globals
+    {
+        public static bool fw_download_ok;
+        public static ulong endadress;
+    }
+}

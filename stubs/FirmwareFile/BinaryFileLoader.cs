@@ -1,0 +1,12 @@
+// Replacement for the FirmwareFile package, which no registry here serves: reads a raw binary
+// file as one block.
+namespace FirmwareFile
+{
+    public static class BinaryFileLoader
+    {
+        public static Firmware Load(string path)
+        {
+            return new Firmware([new FirmwareBlock(0, File.ReadAllBytes(path))]);
+        }
+    }
+}
