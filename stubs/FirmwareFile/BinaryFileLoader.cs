@@ -6,7 +6,7 @@ namespace FirmwareFile
     {
         public static Firmware Load(string path)
         {
-            return new Firmware([new FirmwareBlock(0, File.ReadAllBytes(path))]);
+            return new Firmware([new FirmwareBlock(File.ReadAllBytes(path))]);
         }
     }
 }

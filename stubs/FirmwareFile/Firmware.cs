@@ -4,13 +4,10 @@ namespace FirmwareFile
 {
     public class FirmwareBlock
     {
-        internal FirmwareBlock(ulong startAddress, byte[] data)
+        internal FirmwareBlock(byte[] data)
         {
-            StartAddress = startAddress;
             Data = data;
         }
-
-        internal ulong StartAddress { get; }
 
         public byte[] Data { get; }
     }
@@ -36,7 +33,7 @@ namespace FirmwareFile
             {
                 if (run.Count > 0 && cell.Key != start + (ulong)run.Count)
                 {
-                    blocks.Add(new FirmwareBlock(start, run.ToArray()));
+                    blocks.Add(new FirmwareBlock(run.ToArray()));
                     run.Clear();
                 }
                 if (run.Count == 0)
@@ -47,7 +44,7 @@ namespace FirmwareFile
             }
             if (run.Count > 0)
             {
-                blocks.Add(new FirmwareBlock(start, run.ToArray()));
+                blocks.Add(new FirmwareBlock(run.ToArray()));
             }
             return new Firmware(blocks);
         }
