@@ -4,5 +4,6 @@ namespace FirmwareDownloadCOM
     {
         public static bool fw_download_ok;
         public static ulong endadress;
+        public static bool no_reply;
     }
 }

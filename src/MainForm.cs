@@ -95,9 +95,10 @@ namespace FirmwareDownloadCOM
 
         private void buttonFWD_Click(object sender, EventArgs e)
         {
-            // The flag is reset for each upload, and any SW_Write or SW_Write_S9 reply can clear
-            // it.
+            // The flags are reset for each upload, and any SW_Write or SW_Write_S9 reply, or a
+            // reply that never comes, can clear fw_download_ok.
             Globals.fw_download_ok = true;
+            Globals.no_reply = false;
 
             // The combo box text can be typed, so it may name a port not in the list.
             if (comboBoxPorts.Text == "") 
@@ -115,7 +116,8 @@ namespace FirmwareDownloadCOM
             // The whole transfer runs on the UI thread, so the wait cursor stays until the end.
             Cursor.Current = Cursors.WaitCursor;
 
-            SerialPort serialPort1 = new SerialPort();
+            // The port is disposed, and so closed, however the method ends.
+            using SerialPort serialPort1 = new SerialPort();
             serialPort1.PortName = comboBoxPorts.Text;
             serialPort1.BaudRate = 115200;
             serialPort1.Parity = Parity.None;
@@ -126,7 +128,7 @@ namespace FirmwareDownloadCOM
             {
                 serialPort1.Open();
             }
-            catch (IOException)
+            catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
             {
                 // The open is retried once after one second. A second failure returns with the
                 // port never opened.
@@ -135,14 +137,24 @@ namespace FirmwareDownloadCOM
                     Thread.Sleep(1000);
                     serialPort1.Open();
                 }
-                catch (IOException)
+                catch (Exception retryEx) when (retryEx is IOException or UnauthorizedAccessException)
                 {
                     MessageBox.Show("Problems with COM port, please try again");
                     return;
                 }
             }
 
-            FirmwareFile.Firmware? fw = FWLoad(labelFil.Text);
+            FirmwareFile.Firmware? fw;
+            try
+            {
+                fw = FWLoad(labelFil.Text);
+            }
+            catch (Exception ex) when (ex is IOException or InvalidDataException)
+            {
+                // A file that can't be read, or has a broken record, ends the upload here.
+                MessageBox.Show("Problems with the file: " + ex.Message);
+                return;
+            }
             int complbcc = CalcFWBCC(fw);
             // The start record goes out twice back to back, and no reply is read after either.
             SW_Write_S0(serialPort1, complbcc);
@@ -340,9 +352,11 @@ namespace FirmwareDownloadCOM
             var datasendplus = datasend.Concat(crc).ToArray();
 
             serport.Write(datasendplus, 0, datasendplus.Length);
-            // This spins on the UI thread until the device sends at least one byte. Only the first
-            // byte of whatever has arrived is checked.
-            do {}  while (serport.BytesToRead == 0);
+            // This waits on the UI thread until the device sends at least one byte, for ten seconds
+            // at most, and not at all once a reply has failed to come. Only the first byte of
+            // whatever has arrived is checked.
+            var wait = System.Diagnostics.Stopwatch.StartNew();
+            do { Thread.Sleep(1); }  while (serport.BytesToRead == 0 && !Globals.no_reply && wait.ElapsedMilliseconds < 10000);
 
             if (serport.BytesToRead > 0)
             {
@@ -356,6 +370,12 @@ namespace FirmwareDownloadCOM
                     Globals.fw_download_ok = false;
                 }
 
+            }
+            else
+            {
+                // No reply also marks the whole download failed.
+                Globals.fw_download_ok = false;
+                Globals.no_reply = true;
             }
 
         }
@@ -382,16 +402,16 @@ namespace FirmwareDownloadCOM
             StartASCII[10] = 0x30;       // 11
             StartASCII[11] = 0x30;       // 12
             StartASCII[12] = 0x30;       // 13
-            // Five hex digits follow a literal zero, so 0x3E8 becomes "003E8". Only the first five
-            // characters are copied.
-            var addhexOutput = Globals.endadress.ToString("X").PadLeft(5, '0');
+            // The end address goes out as six hex digits, so 0x3E8 becomes "0003E8" and the end of
+            // a full 1 MiB flash "100000".
+            var addhexOutput = Globals.endadress.ToString("X").PadLeft(6, '0');
             var addhexOutasc = System.Text.Encoding.ASCII.GetBytes(addhexOutput);         // Address
-            StartASCII[13] = 0x30;                  // 14
-            StartASCII[14] = addhexOutasc[0];       // 15
-            StartASCII[15] = addhexOutasc[1];       // 16
-            StartASCII[16] = addhexOutasc[2];       // 17
-            StartASCII[17] = addhexOutasc[3];       // 18
-            StartASCII[18] = addhexOutasc[4];       // 19
+            StartASCII[13] = addhexOutasc[0];       // 14
+            StartASCII[14] = addhexOutasc[1];       // 15
+            StartASCII[15] = addhexOutasc[2];       // 16
+            StartASCII[16] = addhexOutasc[3];       // 17
+            StartASCII[17] = addhexOutasc[4];       // 18
+            StartASCII[18] = addhexOutasc[5];       // 19
             // totalBCC till hex
             var hexOutput = totalBCC.ToString("X").PadLeft(8,'0');
 
@@ -417,8 +437,9 @@ namespace FirmwareDownloadCOM
 
 
             serport.Write(datasendplus, 0, datasendplus.Length);
+            var wait = System.Diagnostics.Stopwatch.StartNew();
             do
-            { } while (serport.BytesToRead == 0);
+            { Thread.Sleep(1); } while (serport.BytesToRead == 0 && !Globals.no_reply && wait.ElapsedMilliseconds < 10000);
 
             if (serport.BytesToRead > 0)
             {
@@ -435,6 +456,10 @@ namespace FirmwareDownloadCOM
                 {
                     serport.Close();
                 }
+            }
+            else
+            {
+                Globals.fw_download_ok = false;
             }
 
         }

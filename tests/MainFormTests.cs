@@ -1,4 +1,7 @@
+using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
 using FirmwareDownloadCOM;
 using Xunit;
 
@@ -58,6 +61,20 @@ public class MainFormTests : IDisposable
     }
 
     bool Upload() => ClickAnswering(Find("buttonFWD"), box => box.Close());
+
+    [DllImport("libc")]
+    static extern int readlink(string path, byte[] target, int size);
+
+    /// <summary>
+    /// The files this process holds open, as the paths they resolve to.
+    /// </summary>
+    static IEnumerable<string> OpenFiles() => Directory.GetFiles("/proc/self/fd").Select(Target);
+
+    static string Target(string link)
+    {
+        var target = new byte[256];
+        return Encoding.ASCII.GetString(target, 0, Math.Max(0, readlink(link, target, target.Length)));
+    }
 
     static string HexFile(params (int Address, byte[] Data)[] blocks)
     {
@@ -139,15 +156,62 @@ public class MainFormTests : IDisposable
     }
 
     [Fact]
-    public void FirmwarePastOneMegabyteIsRefusedByTheDevice()
+    public void FirmwareFillsTheOneMegabyteFlashAndPastItIsRefusedByTheDevice()
     {
         var path = Path.Combine(Path.GetTempPath(), "large.bin");
-        File.WriteAllBytes(path, [.. Enumerable.Repeat((byte)0xFF, 1 << 20), 0x00]);
+        byte[] full = [.. Enumerable.Repeat((byte)0xFF, (1 << 20) - 1), 0x00];
+        File.WriteAllBytes(path, full);
         ChoosePortAndFile(path);
 
         Assert.True(Upload());
 
+        Assert.Equal(["FFE00"], ((ListBox)Find("listBox1")).Items.Cast<string>());
+        Assert.Equal(full, File.ReadAllBytes(Flash));
+        Assert.True(Globals.fw_download_ok);
+
+        File.WriteAllBytes(path, [.. Enumerable.Repeat((byte)0xFF, 1 << 20), 0x00]);
+        Assert.True(Upload());
+
         Assert.Equal(["100000"], ((ListBox)Find("listBox1")).Items.Cast<string>());
         Assert.False(Globals.fw_download_ok);
+    }
+
+    [Fact]
+    public void AFileThatFailsToLoadIsReportedAndLeavesThePortClosed()
+    {
+        var path = Path.Combine(Path.GetTempPath(), "broken.hex");
+        File.WriteAllLines(path, [":020010000708DE"]);
+        ChoosePortAndFile(path);
+
+        Assert.True(Upload());
+
+        Assert.DoesNotContain(Target(Port), OpenFiles());
+        Assert.False(File.Exists(Flash));
+    }
+
+    [Fact]
+    public void UploadToADeviceThatDoesNotAnswerFailsAfterTenSeconds()
+    {
+        // A device that stays silent for 40 seconds, then answers every second.
+        var port = Path.Combine(Path.GetTempPath(), "slow-port");
+        using var device = Process.Start("socat", $"pty,raw,echo=0,link={port} \"SYSTEM:sleep 40; while echo; do sleep 1; done\"");
+        while (!File.Exists(port))
+        {
+            Thread.Sleep(100);
+        }
+        var blank = Path.Combine(Path.GetTempPath(), "blank.bin");
+        File.WriteAllBytes(blank, [.. Enumerable.Repeat((byte)0xFF, 512)]);
+
+        // A blank file sends only the end record; a file of two chunks waits for the first reply alone.
+        foreach (var path in new[] { blank, HexFile((0, new byte[600])) })
+        {
+            ChoosePortAndFile(path);
+            Find("comboBoxPorts").Text = port;
+            var watch = Stopwatch.StartNew();
+            Assert.True(Upload());
+            Assert.InRange(watch.ElapsedMilliseconds, 10000, 15000);
+            Assert.False(Globals.fw_download_ok);
+        }
+        device.Kill();
     }
 }
