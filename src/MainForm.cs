@@ -43,8 +43,7 @@ namespace FirmwareDownloadCOM
 
             if (openFileDialog1.ShowDialog(this) == DialogResult.OK)
             {
-                string FileName = openFileDialog1.FileName;
-                labelFil.Text = FileName;
+                labelFil.Text = openFileDialog1.FileName;
                 buttonFWD.Enabled = true;
             }
         }
@@ -79,14 +78,12 @@ namespace FirmwareDownloadCOM
         private int CalcFWBCC(FirmwareFile.Firmware fw)
         {
             int totalBCC = 267386880;
-            byte actbyte = 0;
 
             foreach (var block in fw.Blocks)
             {
                 foreach (var db in block.Data)
                 {
-                    actbyte = db;
-                    totalBCC = totalBCC - 255 + (byte)actbyte;
+                    totalBCC = totalBCC - 255 + db;
                 }
             }
            
@@ -169,15 +166,11 @@ namespace FirmwareDownloadCOM
 
             foreach (FirmwareFile.FirmwareBlock block in fw.Blocks)
             {
-                var chunkArray = block.Data;
-
                 var chunkSize = 512;
-
-                int nt = 1;
 
                 Boolean kollasdata = false;
 
-                foreach (byte[] data in chunkArray.Chunk(chunkSize))
+                foreach (byte[] data in block.Data.Chunk(chunkSize))
                 {
                     kollasdata = false;
 
@@ -208,7 +201,6 @@ namespace FirmwareDownloadCOM
                     // of 1000 bytes gives chunks of 512 and 488, and the next block starts at
                     // 0x400.
                     addr += (ulong)chunkSize;
-                    nt++;
                 }
 
             }
@@ -255,7 +247,6 @@ namespace FirmwareDownloadCOM
         private static void SW_Write_S0(SerialPort serport, int totalBCC)
         {
 
-            byte[] STX = [0x02];
             byte[] ETX = [0x03];
 
           
@@ -303,8 +294,8 @@ namespace FirmwareDownloadCOM
             }
 
             byte[] crc = new byte[1];
-            sum = (byte)0x20;
-            crc[0] = (byte)sum;
+            sum = 0x20;
+            crc[0] = sum;
 
             var datasendplus = datasend.Concat(crc).ToArray();
             
@@ -315,7 +306,6 @@ namespace FirmwareDownloadCOM
 
         private static void SW_Write(SerialPort serport, byte[] inpArray, int iLen, ulong addr)
         {
-            byte[] STX = [0x02];
             byte[] ETX = [0x03];
 
             byte[] StartASCII = new byte[7];
@@ -334,7 +324,7 @@ namespace FirmwareDownloadCOM
             byte[] addrasc = System.Text.Encoding.ASCII.GetBytes(addrstr);
 
 
-            byte[] datasend = StartASCII.Concat(addrasc).ToArray().Concat(inpArray).ToArray().Concat(ETX).ToArray();
+            byte[] datasend = StartASCII.Concat(addrasc).Concat(inpArray).Concat(ETX).ToArray();
 
 
             byte sum = 0;
@@ -346,8 +336,8 @@ namespace FirmwareDownloadCOM
             }
 
             byte[] crc = new byte[1];
-            sum = (byte)0x20;
-            crc[0] = (byte)sum;
+            sum = 0x20;
+            crc[0] = sum;
 
             var datasendplus = datasend.Concat(crc).ToArray();
 
@@ -384,7 +374,6 @@ namespace FirmwareDownloadCOM
         private static void SW_Write_S9(SerialPort serport, int totalBCC)
         {
 
-            byte[] STX = [0x02];
             byte[] ETX = [0x03];
 
 
@@ -430,8 +419,8 @@ namespace FirmwareDownloadCOM
             }
 
             byte[] crc = new byte[1];
-            sum = (byte)0x20;
-            crc[0] = (byte)sum;
+            sum = 0x20;
+            crc[0] = sum;
 
             var datasendplus = datasend.Concat(crc).ToArray();
 
