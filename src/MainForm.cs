@@ -52,7 +52,7 @@ namespace FirmwareDownloadCOM
         /// The extension is matched case-insensitively. Any unlisted extension is loaded as raw
         /// binary.
         /// </summary>
-        private static FirmwareFile.Firmware? FWLoad(string filepath)
+        private static FirmwareFile.Firmware FWLoad(string filepath)
         {
             var type = Path.GetExtension(filepath).ToLower();
             switch (type)
@@ -141,7 +141,7 @@ namespace FirmwareDownloadCOM
                 }
             }
 
-            FirmwareFile.Firmware? fw;
+            FirmwareFile.Firmware fw;
             try
             {
                 fw = FWLoad(labelFil.Text);
